@@ -7,6 +7,7 @@ using System.Windows.Shapes;
 using Microsoft.Win32;
 using System.IO;
 using Deployment_Tool.Properties;
+using WindowsInstaller;
 
 namespace Deployment_Tool
 {
@@ -23,7 +24,7 @@ namespace Deployment_Tool
         #endregion
         #region Public Methods
 
-        public override bool GetDatabaseActions(ref List<DatabaseAction> listActions, ref string strError)
+        public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)
         {
             //If we dont have accesories, do nothing.
             if (AccessoryFiles.HasItems)
@@ -36,7 +37,7 @@ namespace Deployment_Tool
                 {
                     // The installed name is the bare file name, which is why AddRemoveFiles
                     // rejects two paths with the same name.
-                    listActions.Add(new DatabaseActionAddFile(MainWindow.Product.Snagit, System.IO.Path.GetFileName(file), "Default", "SnagIt32.exe", false, file, false));
+                    listActions.Add(new DatabaseActionAddFile(MainWindow.Product.Snagit, productVersion, System.IO.Path.GetFileName(file), "Default", "SnagIt32.exe", false, file, false));
                 }
             }
             return true;

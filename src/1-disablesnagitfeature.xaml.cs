@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
+using WindowsInstaller;
 
 namespace Deployment_Tool
 {
@@ -40,7 +41,7 @@ namespace Deployment_Tool
         #endregion
 
         #region Public Methods
-        public override bool GetDatabaseActions(ref List<DatabaseAction> listActions, ref string strError)
+        public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)
         {
             bool bTransform = false;
             // IsChecked is a nullable bool, so "== true" treats both unchecked and indeterminate

@@ -6,7 +6,7 @@ using System.Windows.Shapes;
 using Microsoft.Win32;
 using System.Collections.Specialized;
 
-namespace Deployment_Tool
+namespace Deployment_Tool.UserControls
 {
     /// <summary>
     /// Interaction logic for AddRemoveFiles.xaml
@@ -40,6 +40,18 @@ namespace Deployment_Tool
         public ItemCollection Items
         {
             get { return AccessoryListBox.Items; }
+        }
+
+        /// <summary>
+        /// Replaces the items of the ListBox with the given paths.
+        /// </summary>
+        public void Reset(List<string> listFiles)
+        {
+            AccessoryListBox.Items.Clear();
+            foreach (string strFilename in listFiles)
+            {
+                AccessoryListBox.Items.Add(strFilename);
+            }
         }
         /// <summary>
         /// Click event handled for the Add button.

@@ -47,7 +47,7 @@ namespace Deployment_Tool
 		/// <summary>
 		/// Creates the list of features recursively
 		/// </summary>
-		public static List<FeatureViewModel> CreateFeatures(WindowsInstaller.Database database, FeatureViewModel parent)
+		public static List<FeatureViewModel> CreateFeatures(WindowsInstaller.Database database, FeatureViewModel parent = null)
 		{		
 			// Reads only displayed features (Display > 0) under the given parent, in their Display
 			// order.

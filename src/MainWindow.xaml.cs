@@ -260,7 +260,7 @@
               foreach (var deploymentPage in pages)
               {
                   // Skip specific pages
-                  if (deploymentPage.GetType() == typeof(Welcome))
+                  if (deploymentPage.GetType() == typeof(Welcome) || deploymentPage.GetType() == typeof(DisableSnagitFeature))
                   {
                       continue;
                   }
