@@ -20,6 +20,7 @@ namespace Deployment_Tool
         public SnagitAccessories()
         {
             InitializeComponent();
+            pageOrder = 65;
         }
         #endregion
         #region Public Methods

@@ -15,6 +15,7 @@ namespace Deployment_Tool
         public Fuse() : base()
         {
             InitializeComponent();
+            pageOrder = 40;
         }
 
         protected override void InitializePage()

@@ -16,6 +16,7 @@ namespace Deployment_Tool
         public CamtasiaAssets()
         {
             InitializeComponent();
+            pageOrder = 60;
         }
 
         public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)
@@ -81,6 +82,7 @@ namespace Deployment_Tool
         public SnagitUninstallOptions()
         {
             InitializeComponent();
+            pageOrder = 80;
         }
 
         public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)
@@ -218,6 +220,7 @@ namespace Deployment_Tool
         public CamtasiaUninstallOptions()
         {
             InitializeComponent();
+            pageOrder = 85;
         }
 
         public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)
@@ -282,6 +285,7 @@ namespace Deployment_Tool
         public UserInterface()
         {
             InitializeComponent();
+            pageOrder = 96;
         }
 
         #region GetDatabaseActions

@@ -17,6 +17,7 @@ namespace Deployment_Tool
 		public CreateTransform()
 		{
 			InitializeComponent();
+			pageOrder = 99;
 		}
 		public event CreateTransformPushedHandler EventCreateTransformPushed;
 		public delegate void CreateTransformPushedHandler(string strMSTFile, string strBatFile);

@@ -14,6 +14,7 @@ namespace Deployment_Tool
 		public CamtasiaMoreOptions()
 		{
 			InitializeComponent();
+			pageOrder = 30;
 			// Both events go to one handler so the current-user warning follows the checkbox in
 			// either direction. Loading a page with the box already unchecked never raises them,
 			// so the warning starts hidden.

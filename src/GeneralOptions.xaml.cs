@@ -36,6 +36,7 @@ namespace Deployment_Tool
 			_usePassiveLicensing = ShouldUsePassiveLicensing();
 
 			InitializeComponent();
+			pageOrder = 10;
 		}
 
 		// Get the status for the given key.

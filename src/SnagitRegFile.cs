@@ -37,6 +37,7 @@ namespace Deployment_Tool
         public SnagitRegFile()
         {
             InitializeComponent();
+            pageOrder = 70;
             // Every 1000 ms the three state properties are announced as changed, so bindings
             // re-read them and starting or closing the program shows up within about a second.
             timer = new Timer(1000);

@@ -90,6 +90,7 @@
         public ImportSettings()
         {
             InitializeComponent();
+            pageOrder = 5;
         }
 
         public override Visibility IsItemVisible

@@ -37,6 +37,7 @@ namespace Deployment_Tool
         public Features()
         {
             InitializeComponent();
+            pageOrder = 50;
         }
 
         /// <summary>

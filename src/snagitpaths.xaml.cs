@@ -16,6 +16,7 @@ namespace Deployment_Tool
         public SnagitPaths()
         {
             InitializeComponent();
+            pageOrder = 55;
         }
 
         public override bool GetDatabaseActions(Database database, ref List<DatabaseAction> listActions, ref string strError)

@@ -11,6 +11,7 @@ namespace Deployment_Tool.Pages
 		public DisableSnagitFeature()
 		{
 			InitializeComponent();
+			pageOrder = 20;
 		}
 
 		/// <summary>

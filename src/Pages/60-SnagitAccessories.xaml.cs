@@ -13,6 +13,7 @@ namespace Deployment_Tool.Pages
 		public SnagitAccessories()
 		{
 			InitializeComponent();
+			pageOrder = 60;
 		}
 
 
