@@ -78,12 +78,11 @@ namespace Deployment_Tool.UserControls
                     string strNewFileName = System.IO.Path.GetFileName(strFilename);
 
                     // The list holds full paths, so each entry is cut down to its file name before
-                    // the compare; the compare is case-sensitive, so "X.DLL" and "x.dll" both get
-                    // in.
+                    // the compare; the compare ignores case, as Windows file names do.
                     foreach (string item in this.AccessoryListBox.Items)
                     {
                         string strItemFileName = System.IO.Path.GetFileName(item);
-                        if (strItemFileName == strNewFileName)
+                        if (string.Equals(strItemFileName, strNewFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             bFound = true;
                             break;

@@ -21,17 +21,22 @@ namespace Deployment_Tool
         /// Optional marks a step whose failure the caller may tolerate.
         /// </summary>
         protected bool _optional;
+        /// <summary>
+        /// Values for the statement's ? markers, in order, so user text never enters the SQL.
+        /// </summary>
+        protected string[] _parameters;
 
-        public DatabaseActionSQL(string str, bool optional = false)
+        public DatabaseActionSQL(string str, bool optional = false, params string[] parameters)
         {
             _sqlString = str;
             _optional = optional;
+            _parameters = parameters;
         }
 
         bool DatabaseAction.Execute(Installer installerObj, Database db)
         {
             if( _sqlString != null )
-                DatabaseHelper.ExecuteSqlStatement(db, _sqlString);
+                DatabaseHelper.ExecuteSqlStatement(db, _sqlString, _parameters);
             return true;
         }
 
@@ -246,10 +251,10 @@ namespace Deployment_Tool
             return retVal;
         }
 
-        public static void ExecuteSqlStatement(Database database, string sql)
+        public static void ExecuteSqlStatement(Database database, string sql, params string[] parameters)
         {
             View dbView = database.OpenView(sql);
-            dbView.Execute();
+            dbView.Execute(parameters.Length > 0 ? CreateParameterRecord(parameters) : null);
             dbView.Close();
         }
 

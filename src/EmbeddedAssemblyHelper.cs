@@ -36,7 +36,7 @@ namespace Deployment_Tool
                 // The target file is opened even when no stream was found, so a missing resource
                 // still leaves a file behind and the method returns false.
                 using (Stream strm = ExtractStream(strAssemblyName))
-                using (Stream filestrm = File.OpenWrite(strFileName))
+                using (Stream filestrm = File.Create(strFileName))
                 {
                     if (strm != null)
                     {

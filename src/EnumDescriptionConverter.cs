@@ -32,9 +32,7 @@ namespace Deployment_Tool
             // ToString of a combined flags value or an undefined number names no field, so
             // GetField returns null and the next line throws.
             var fi = enumValue.GetType().GetField(enumValue.ToString());
-            // Only the first attribute is checked, so a DescriptionAttribute placed after some
-            // other attribute is ignored and the plain enum name is shown instead.
-            var attributes = fi.GetCustomAttributes(false);
+            var attributes = fi.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
             if (attributes.Length == 0)
                 return enumValue.ToString();
 

@@ -38,12 +38,12 @@ namespace Deployment_Tool
 
         /// <summary>
         /// Writes the parameter back to the source, so a radio button bound with this converter
-        /// stores its own parameter when checked.
+        /// stores its own parameter when checked; unchecking writes nothing.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter,
             System.Globalization.CultureInfo culture)
         {
-            return parameter;
+            return (value is bool bChecked && bChecked != Invert) ? parameter : Binding.DoNothing;
         }
 
         #endregion

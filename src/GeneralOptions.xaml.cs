@@ -159,11 +159,11 @@ namespace Deployment_Tool
 			{
 				case Deployment_Tool.MainWindow.Product.Snagit:
 					if (edit_key.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('TSC_SOFTWARE_KEY','" + edit_key.Text + @"')", false));
+						listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('TSC_SOFTWARE_KEY', ?)", false, edit_key.Text));
 					break;
 				case Deployment_Tool.MainWindow.Product.Camtasia:
 					if (edit_key.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_key.Text + @"' WHERE Property.Property='TSC_SOFTWARE_KEY'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_KEY'", false, edit_key.Text));
 					break;
 			}
 
@@ -173,11 +173,11 @@ namespace Deployment_Tool
 					// Snagit stores the user under USERNAME and Camtasia under TSC_SOFTWARE_USER,
 					// so the two products need separate branches.
 					if (edit_username.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('USERNAME','" + edit_username.Text + @"')", false));
+						listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('USERNAME', ?)", false, edit_username.Text));
 					break;
 				case Deployment_Tool.MainWindow.Product.Camtasia:
 					if (edit_username.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_username.Text + @"' WHERE Property.Property='TSC_SOFTWARE_USER'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_USER'", false, edit_username.Text));
 					break;
 			}
 
@@ -185,11 +185,11 @@ namespace Deployment_Tool
 			{
 				case Deployment_Tool.MainWindow.Product.Snagit:
 					if (edit_clientid.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_clientid.Text + @"' WHERE Property.Property='TSC_SOFTWARE_CLIENTID'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_CLIENTID'", false, edit_clientid.Text));
 					break;
 				case Deployment_Tool.MainWindow.Product.Camtasia:
 					if (edit_clientid.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_clientid.Text + @"' WHERE Property.Property='TSC_SOFTWARE_CLIENTID'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_CLIENTID'", false, edit_clientid.Text));
 					break;
 			}
 
@@ -197,18 +197,18 @@ namespace Deployment_Tool
 			{
 				case Deployment_Tool.MainWindow.Product.Snagit:
 					if (edit_passivecert.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_passivecert.Text + @"' WHERE Property.Property='TSC_SOFTWARE_PASSIVELICENSEDATA'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_PASSIVELICENSEDATA'", false, edit_passivecert.Text));
 					break;
 				case Deployment_Tool.MainWindow.Product.Camtasia:
 					if (edit_passivecert.Text != "")
-						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = '" + edit_passivecert.Text + @"' WHERE Property.Property='TSC_SOFTWARE_PASSIVELICENSEDATA'", false));
+						listActions.Add(new DatabaseActionSQL(@"UPDATE Property SET Property.Value = ? WHERE Property.Property='TSC_SOFTWARE_PASSIVELICENSEDATA'", false, edit_passivecert.Text));
 					break;
 			}
 
 			// ======= INSTALLATION =======
 			if (radioCustomPath.IsChecked == true)
 				if (BrowseForFolder.FileName != "")
-					listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('INSTALLDIR','" + (BrowseForFolder.FileName) + @"')", false));
+					listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('INSTALLDIR', ?)", false, BrowseForFolder.FileName));
 
 			// This condition must stay the same as ShowControlForSingleInstaller, which decides
 			// when the language list is shown. ElementAt throws if SelectedLangaugeIndex is past
@@ -263,9 +263,9 @@ namespace Deployment_Tool
 
 			if (!string.IsNullOrEmpty(UpdaterProxyListEdit.Text))
 			{
-				string proxySql = string.Format(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('TSC_UPDATER_PROXYLIST_VALUE','{0}')", UpdaterProxyListEdit.Text);
+				string proxySql = @"INSERT INTO Property (Property.Property, Property.Value) VALUES ('TSC_UPDATER_PROXYLIST_VALUE', ?)";
 
-				listActions.Add(new DatabaseActionSQL(proxySql, false));
+				listActions.Add(new DatabaseActionSQL(proxySql, false, UpdaterProxyListEdit.Text));
 			}
 
 			if (checkCreateShortcuts_Snagit.IsChecked == true)
@@ -324,10 +324,9 @@ namespace Deployment_Tool
 				checkStartSnagitWhenInstallationIsFinished.IsChecked = !(string.IsNullOrEmpty(DatabaseHelper.GetProperty(database, "START_NOW")));
 				checkCreateShortcuts_Snagit.IsChecked = (DatabaseHelper.GetProperty(database, "TSC_DESKTOP_LINK") == "1");
 				checkRunSnagitWhenWindowsStarts.IsChecked = !(string.IsNullOrEmpty(DatabaseHelper.GetProperty(database, "TSC_START_AUTO")));
-				// This replaces the version-aware decision made in the constructor with an edition
-				// check only, so an edition "3" Snagit older than 21 also switches to the passive
-				// pane after a reload.
-				_usePassiveLicensing = DatabaseHelper.GetProperty(database, "TSC_EDITION_ID") == "3";
+				_usePassiveLicensing = ShouldUsePassiveLicensing();
+				OnPropertyChanged("ShowActiveLicensingControls");
+				OnPropertyChanged("ShowPassiveLicensingControls");
 				this.UpdaterProxyListEdit.Text = DatabaseHelper.GetProperty(database, "TSC_UPDATER_PROXYLIST_VALUE");
 
 				// TSC_VM_OVERRIDE is read back only when the VM combo box is shown, which means

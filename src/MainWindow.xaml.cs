@@ -243,6 +243,8 @@
               {
                   listBox.Items.RemoveAt(1);
               }
+              // Removing the selected page leaves index -1 without a SelectionChanged update.
+              m_iPrevSelectedIndex = listBox.SelectedIndex;
               Assembly asm = Assembly.GetExecutingAssembly();
               var pages = new List<DeploymentPage>();
               foreach (Type type in asm.GetTypes())
@@ -537,7 +539,7 @@
                   {
                       // Check for valid product
                       strProductName = DatabaseHelper.GetProperty(importedOriginalMSI, "ProductName");
-                      versionProduct = new Version(DatabaseHelper.GetProperty(importedOriginalMSI, "ProductVersion"));
+                      Version.TryParse(DatabaseHelper.GetProperty(importedOriginalMSI, "ProductVersion"), out versionProduct);
                       if (versionProduct != null && strProductName != null && strProductName.StartsWith("Snagit"))
                       {
                           productID = Product.Snagit;
@@ -591,14 +593,14 @@
                   if ((m_iPrevSelectedIndex != listBox.SelectedIndex) && (listBox.SelectedIndex != -1))
                   {
                       // Navigate returns false when the navigation is cancelled; the error text is
-                      // then taken from the restored, previous page.
+                      // then taken from the page still shown, which cancelled it.
                       if (!frame.Navigate(listBox.Items[listBox.SelectedIndex]))
                       {
                           // Set back the previous selected item (it will not
                           // call SelectionChanged again since the index is
                           // the same)
                           listBox.SelectedIndex = m_iPrevSelectedIndex;
-                          String strErrorMessage = (listBox.Items[listBox.SelectedIndex] as DeploymentPage).GetErrorMessage();
+                          String strErrorMessage = (frame.Content as DeploymentPage).GetErrorMessage();
                           MessageBox.Show(this, !string.IsNullOrEmpty(strErrorMessage) ? strErrorMessage : "Internal Error", ProductToolName, MessageBoxButton.OK, MessageBoxImage.Error);
                       }
                       // Update member here, else recursion bites us
@@ -629,7 +631,7 @@
                       }
 
                       writeBatchFile.WriteLine(uninstallLine);
-                      string errorCheck = "IF %ERRORLEVEL% NEQ 0 EXIT /b ERRORLEVEL";
+                      string errorCheck = "IF %ERRORLEVEL% NEQ 0 EXIT /b %ERRORLEVEL%";
                       writeBatchFile.WriteLine(errorCheck);
                   }
                   writeBatchFile.WriteLine(strTargetPath + " " + strArguments);
@@ -748,7 +750,7 @@
                           bool extractSuccess = true;
 
                           // The uninstaller is extracted only after the batch file was written.
-                          if (bSuccessBat && ExtractUninstallerTool)
+                          if (bSuccessBat && ExtractUninstallerTool && !string.IsNullOrEmpty(strBatFile))
                           {
                               try
                               {

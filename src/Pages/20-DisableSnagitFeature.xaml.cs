@@ -265,6 +265,11 @@ namespace Deployment_Tool.Pages
 				}
 			}
 
+			if (IsDisableJTBDAvailable)
+			{
+				checkDisableJobsToBeDone.IsChecked = DatabaseHelper.GetProperty(database, "TSC_ALLOW_SURVEY") == "0";
+			}
+
 			if (IsDisableDumpfileAvailable)
 			{
 				checkDisableDumpFiles.IsChecked = DatabaseHelper.GetProperty(database, "TSC_CRASH_DUMPS_ENABLED") == "0";

@@ -7,13 +7,15 @@ namespace Deployment_Tool.Utils
     {
         public static bool IsUsingDevServer()
         {
-            var key = Registry.CurrentUser.OpenSubKey(@"Software\ObsaDex\DeploymentTool");
-            if (key != null)
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\ObsaDex\DeploymentTool"))
             {
-                var value = key.GetValue("testDev");
-                // A value that cannot be converted to a boolean throws here rather than returning
-                // false.
-                return value != null && Convert.ToBoolean(value);
+                if (key != null)
+                {
+                    var value = key.GetValue("testDev");
+                    // A value that cannot be converted to a boolean throws here rather than returning
+                    // false.
+                    return value != null && Convert.ToBoolean(value);
+                }
             }
             return false;
         }
