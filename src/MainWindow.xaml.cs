@@ -243,7 +243,7 @@
               {
                   listBox.Items.RemoveAt(1);
               }
-              // Removing the selected page leaves index -1 without a SelectionChanged update.
+              // SelectionChanged skips index -1, so the previous index is taken from what is left.
               m_iPrevSelectedIndex = listBox.SelectedIndex;
               Assembly asm = Assembly.GetExecutingAssembly();
               var pages = new List<DeploymentPage>();
