@@ -11,6 +11,16 @@ using Path = System.IO.Path;
 namespace Deployment_Tool
 {
     /// <summary>
+    /// One step that changes an installer database; Execute reports its outcome as a bool.
+    /// </summary>
+    public interface DatabaseAction
+    {
+        bool Execute(WindowsInstaller.Installer installerObj, WindowsInstaller.Database db);
+
+        bool Optional { get; }
+    }
+
+    /// <summary>
     /// Runs one SQL statement against the working database; a null statement is skipped and still
     /// reports success.
     /// </summary>
