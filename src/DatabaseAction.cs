@@ -558,7 +558,7 @@ namespace Deployment_Tool
             // The COM database handles may still hold the temp copy open, so a background thread
             // collects garbage and retries the delete up to five times, waiting 0, 1, 2, 3 and 4
             // seconds before each try.
-            Thread notImportant = new Thread(() =>
+            Thread deleteTempFileThread = new Thread(() =>
             {
                 GC.Collect();
                 // delete the temp file that we were using
@@ -576,7 +576,7 @@ namespace Deployment_Tool
                     break;
                 }
             });
-            notImportant.Start();
+            deleteTempFileThread.Start();
 
             // The result is returned without waiting for the cleanup thread.
             return bResult;

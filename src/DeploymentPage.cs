@@ -56,12 +56,12 @@ namespace Deployment_Tool
 		/// Returns the input unchanged until MainWindow knows the product name and version.
 		/// [ProductVersion] becomes only the major number: 13.1.2 gives "13".
 		/// </summary>
-		private string MakeReplacements(string intput)
+		private string MakeReplacements(string input)
 		{
 			if (this.productName == null || this.productVersion == null)
-				return intput;
+				return input;
 
-			string output = intput.Replace("[ProductName]", this.productName);
+			string output = input.Replace("[ProductName]", this.productName);
 			output = output.Replace("[ProductVersion]", this.productVersion.Major.ToString());
 
 			if (this.productID == MainWindow.Product.Snagit)

@@ -211,12 +211,12 @@ namespace Deployment_Tool
 					listActions.Add(new DatabaseActionSQL(@"INSERT INTO Property (Property.Property, Property.Value) VALUES ('INSTALLDIR', ?)", false, BrowseForFolder.FileName));
 
 			// This condition must stay the same as ShowControlForSingleInstaller, which decides
-			// when the language list is shown. ElementAt throws if SelectedLangaugeIndex is past
+			// when the language list is shown. ElementAt throws if SelectedLanguageIndex is past
 			// the end of ListLanguages, including when Localized_Languages is missing and the list
 			// is empty.
 			if (this.productID == Deployment_Tool.MainWindow.Product.Camtasia && this.productVersion >= new System.Version("18.0.0"))
 			{
-				string lang_code = ListLanguages.ElementAt(SelectedLangaugeIndex);
+				string lang_code = ListLanguages.ElementAt(SelectedLanguageIndex);
 
 				// An UPDATE affects no row when the property is absent, so the code checks for it
 				// first and inserts instead.
@@ -231,7 +231,7 @@ namespace Deployment_Tool
 			}
 			else if (this.productID == Deployment_Tool.MainWindow.Product.Snagit && this.productVersion.Major > 18)
 			{
-				string langCode = ListLanguages.ElementAt(SelectedLangaugeIndex);
+				string langCode = ListLanguages.ElementAt(SelectedLanguageIndex);
 
 				if (DatabaseHelper.HasProperty(database, "TSC_APP_LANGUAGE"))
 				{
@@ -507,7 +507,7 @@ namespace Deployment_Tool
 			}
 		}
 
-		public int SelectedLangaugeIndex
+		public int SelectedLanguageIndex
 		{
 			get 
 			{

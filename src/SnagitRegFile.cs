@@ -153,8 +153,8 @@ namespace Deployment_Tool
                 // GlobalInstallPath wins, and null is returned if neither view has one.
                 foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
                 {
-                    using (var x64RegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
-                    using (var key = x64RegistryKey.OpenSubKey(subKey))
+                    using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
+                    using (var key = baseKey.OpenSubKey(subKey))
                     {
                         path = key?.GetValue("GlobalInstallPath", null) as string;
                     }
