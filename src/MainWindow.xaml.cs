@@ -754,7 +754,7 @@
                           {
                               try
                               {
-                                  string outputLocation = Path.GetDirectoryName(strBatFile) + "\\UninstallerTool.exe";
+                                  string outputLocation = Path.GetDirectoryName(strBatFile) + "\\" + UninstallerToolName;
                                   extractSuccess = EmbeddedAssemblyHelper.ExtractToFile(UninstallerToolName, outputLocation);
                               }
                               catch

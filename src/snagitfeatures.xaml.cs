@@ -14,15 +14,14 @@ namespace Deployment_Tool
         // Unique ids for features that qualify for tsc_Sharelink output
         private readonly Dictionary<ShareLinkDestination, string> _shareLinkIds = new Dictionary<ShareLinkDestination, string>()
         {
-            {ShareLinkDestination.Screencast,"{672CDBDB-0270-4eb9-83EC-216377522D21}" },
-            {ShareLinkDestination.OneDrive,"{808B71EE-F742-4561-9EEA-B75D85DFF706}"},
-            {ShareLinkDestination.GoogleDrive,"{94330D48-EB33-49BB-87F1-AD8C0352C010}" },
-            {ShareLinkDestination.Disabled,"Disabled" }
+            {ShareLinkDestination.Screencast, _screencastPluginId },
+            {ShareLinkDestination.OneDrive, _oneDrivePluginId },
+            {ShareLinkDestination.GoogleDrive, _googleDrivePluginId },
+            {ShareLinkDestination.Disabled, _disabledPluginId }
         };
         /// <summary>
-        /// Plain constants are needed because switch case labels must be compile-time values; they
-        /// must stay equal to the ids in _shareLinkIds so a written id reads back as the same
-        /// destination.
+        /// Constants, because switch case labels must be compile-time values; _shareLinkIds uses
+        /// the same ones, so a written id reads back as the same destination.
         /// </summary>
         private const string _screencastPluginId = "{672CDBDB-0270-4eb9-83EC-216377522D21}";
         private const string _oneDrivePluginId = "{808B71EE-F742-4561-9EEA-B75D85DFF706}";
@@ -154,15 +153,15 @@ namespace Deployment_Tool
             // IsChecked == true skips both unchecked and indeterminate items.
             foreach (FeatureViewModel item in _featureViewModels.Where(item => item.IsShareLinkOutput && item.IsChecked == true))
             {
-                if (item.Feature == "Accessory_Screeencast")
+                if (item.Feature == FeatureViewModel.ScreenCastFeatureName)
                 {
                     destinations.Add(ShareLinkDestination.Screencast);
                 }
-                else if (item.Feature == "Accessory_OneDrive")
+                else if (item.Feature == FeatureViewModel.OneDriveFeatureName)
                 {
                     destinations.Add(ShareLinkDestination.OneDrive);
                 }
-                else if (item.Feature == "Accessory_GoogleDrive")
+                else if (item.Feature == FeatureViewModel.GoogleDriveFeatureName)
                 {
                     destinations.Add(ShareLinkDestination.GoogleDrive);
                 }
