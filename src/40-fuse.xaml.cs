@@ -40,8 +40,6 @@ namespace Deployment_Tool
 
                 try
                 {
-                    Database database = this.database;
-
                     // Read the TSC_FUSE_ENABLE property
                     Record record = null;
                     View view = database.OpenView("SELECT Value FROM Property WHERE Property='TSC_FUSE_ENABLE'");

@@ -126,7 +126,6 @@ namespace Deployment_Tool
 				// Load up the EULA
 				try
 				{
-					Database database = this.database;
 					View viewLicense = null;
 
 					// The licence control sits on a differently named dialog depending on the
@@ -175,9 +174,8 @@ namespace Deployment_Tool
 				File.Delete(testfile);
 				return true;
 			}
-			catch (UnauthorizedAccessException e)
+			catch (UnauthorizedAccessException)
 			{
-				e.ToString();
 				return false;
 			}
 		}

@@ -148,7 +148,6 @@
                       var item = listBox.Items[listBox.SelectedIndex] as DeploymentPage;
                       strPageTitle = item.Title;
                   }
-                  FileVersionInfo fileInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                   return ProductToolName +
                           (strMsiDisplayName != null ? " (" + strMsiDisplayName + ")" : "") +
                           (strPageTitle != null ? ": " + strPageTitle : "");
