@@ -383,9 +383,8 @@ namespace Deployment_Tool
 
         public bool IsFullDisplayAvailable
         {
-            // The full-interface radio is disabled for the first product from major 12 and the
-            // second product above major 8. A value already reloaded as full interface stays
-            // checked but greyed out.
+            // The full-interface radio is disabled for Snagit from major 12 and for Camtasia above
+            // major 8. A value already reloaded as full interface stays checked but greyed out.
             get { return !((productID == MainWindow.Product.Snagit && productVersion.Major >= 12) || (productID == MainWindow.Product.Camtasia && productVersion.Major > 8)); }
         }
 
